@@ -121,7 +121,7 @@ public static class Host
             game.dayLabel.text,
             game.healthLabel.text,
             $"time {game.TimeLeft:0.0} (meter {Get<Image>(Object.FindObjectsOfType<UI_PlayTimeMeter>()[0], "timer").fillAmount:0.00})",
-            $"signals +{signals.Count(s => s.spriteRenderer.color.b > 0)} -{signals.Count(s => s.spriteRenderer.color.r > 0)}",
+            "signals" + string.Concat(signals.Select(s => (s.spriteRenderer.color.b > 0 ? " +" : " -") + Point(s.transform.position))),
             $"links +{Object.FindObjectsOfType<NeuronConnection>().Sum(c => c.speed - 0.5f):0.00}",
             $"wobble {drift.DefaultIfEmpty().Max():0.00}",
             "arrows " + (arrows.Any() ? string.Join(", ", arrows) : "none"),
