@@ -17,7 +17,10 @@ public class Jobs
     static GameManager Play(int day = 1, bool info = false)
     {
         PlayerPrefs.DeleteAll();
-        PlayerPrefs.SetInt("day", day);
+        if (day != 1)
+        {
+            PlayerPrefs.SetInt("day", day);
+        }
         Random.InitState(7);
         GameManager.showInfo = info;
         Host.Start();
