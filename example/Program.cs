@@ -99,11 +99,11 @@ public static class Host
         }
     }
 
-    public static string Network()
+    static string Network()
     {
         var neurons = Object.FindObjectsOfType<Neuron>().ToList();
         return string.Join("\n", neurons.Select((n, i) => $"neuron {i} {Kind(n)} at {Point(n.transform.position)} links "
-            + string.Join(" ", n.connections.Select(c => neurons.IndexOf(c.from == n ? c.to : c.from)))));
+            + string.Join(" ", n.connections.Select(c => neurons.IndexOf(Other(c, n))))));
     }
 
     public static string Status()
@@ -112,7 +112,7 @@ public static class Host
         var neurons = Object.FindObjectsOfType<Neuron>().ToList();
         var signals = Object.FindObjectsOfType<Signal>();
         var arrows = neurons.Where(n => n.arrowTransform.gameObject.activeSelf).Select(n => $"{neurons.IndexOf(n)}->"
-            + neurons.IndexOf(n.preferredConnection.from == n ? n.preferredConnection.to : n.preferredConnection.from)
+            + neurons.IndexOf(Other(n.preferredConnection, n))
             + (n.arrowRenderer.color.a < 1 ? " blinking" : ""));
         var drift = neurons.Select((n, i) => Vector2.Distance(n.transform.position, origins[i]));
         var gameWon = Object.FindObjectsOfType<UI_GameWonScreen>()[0];
@@ -134,6 +134,11 @@ public static class Host
             Get<GameObject>(Object.FindObjectsOfType<UI_GameOverScreen>()[0], "screen").activeSelf ? "game over" : null,
         };
         return string.Join(" | ", parts.Where(p => p != null));
+    }
+
+    public static Neuron Other(NeuronConnection link, Neuron end)
+    {
+        return link.from == end ? link.to : link.from;
     }
 
     static string Kind(Neuron neuron)

@@ -29,7 +29,6 @@ public class Jobs
 
     static Neuron[] Neurons => Object.FindObjectsOfType<Neuron>();
     static Signal[] Signals => Object.FindObjectsOfType<Signal>();
-    static Neuron Other(NeuronConnection link, Neuron end) => link.from == end ? link.to : link.from;
     static float Gap(Component a, Component b) => Vector2.Distance(a.transform.position, b.transform.position);
     static T Get<T>(object target, string name) => (T)MainScene.Field(target, name).GetValue(target);
 
@@ -65,7 +64,7 @@ public class Jobs
         Assert.Equal(new Vector3(-3.5f, -0.5f), neurons[2].transform.position);
         foreach (var n in neurons)
         {
-            var linked = n.connections.Select(c => Other(c, n)).ToList();
+            var linked = n.connections.Select(c => Host.Other(c, n)).ToList();
             Assert.True(neurons.All(o => o == n || Gap(n, o) >= 1.3f));
             Assert.True(linked.Count >= 2);
             Assert.Empty(neurons.Where(o => o != n && Gap(n, o) < 2.5f).Except(linked));
@@ -141,10 +140,10 @@ public class Jobs
         Play();
         var neurons = Neurons;
         var (held, released, clicked, exit) = (neurons[3], neurons[4], neurons[5], neurons[1]);
-        DragAlong(held, Other(held.connections[1], held), 1.2f);
-        DragAlong(released, Other(released.connections[0], released), 0.5f);
-        DragAlong(clicked, Other(clicked.connections[0], clicked), 0.2f);
-        DragAlong(exit, Other(exit.connections[0], exit), 1.2f);
+        DragAlong(held, Host.Other(held.connections[1], held), 1.2f);
+        DragAlong(released, Host.Other(released.connections[0], released), 0.5f);
+        DragAlong(clicked, Host.Other(clicked.connections[0], clicked), 0.2f);
+        DragAlong(exit, Host.Other(exit.connections[0], exit), 1.2f);
 
         Assert.Same(held.connections[1], held.preferredConnection);
         Assert.True(held.arrowTransform.gameObject.activeSelf);
@@ -159,7 +158,7 @@ public class Jobs
         Play();
         var start = Neurons[0];
         var link = start.connections[0];
-        var target = Other(link, start);
+        var target = Host.Other(link, start);
         DragAlong(start, target, 1.2f);
         Host.Wait(1.5f);
         Assert.True(Gap(Signals.Single(), target) < Gap(start, target));
@@ -179,7 +178,7 @@ public class Jobs
         var game = Play(info: true);
         var exit = Neurons[1];
         var link = exit.connections[0];
-        var wrong = Send(Other(link, exit), link, SignalType.Negative);
+        var wrong = Send(Host.Other(link, exit), link, SignalType.Negative);
         for (int frame = 0; frame < 10 * 60 && !game.bubbleGO.activeSelf; frame++)
         {
             Host.Wait(1 / 60f);
@@ -190,8 +189,8 @@ public class Jobs
         Assert.True(game.bubbleGO.activeSelf);
         Assert.Contains(game.bubbleGO.GetComponentInChildren<TMPro.TextMeshProUGUI>().text, Get<string[]>(game, "texts"));
 
-        var right = Send(Other(link, exit), link, SignalType.Positive);
-        Host.Wait(Gap(exit, Other(link, exit)) / 0.5f + 0.1f);
+        var right = Send(Host.Other(link, exit), link, SignalType.Positive);
+        Host.Wait(Gap(exit, Host.Other(link, exit)) / 0.5f + 0.1f);
         Assert.DoesNotContain(right, Signals);
         Assert.Equal(3, game.Health);
         Host.Wait(shown + 10.05f - Time.time);
