@@ -16,9 +16,7 @@ public class UI_GameOverScreen : MonoBehaviour, IPointerClickHandler
     void ShowScreen()
     {
         screen.SetActive(true);
-        // Time.time stops while timeScale is 0 but unscaledTime runs, so this gap is not a plain
-        // one second.
-        minClickTime = Time.time + 1;
+        minClickTime = Time.unscaledTime + 1;
     }
 
     public void OnPointerClick(PointerEventData eventData)

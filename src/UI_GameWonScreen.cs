@@ -31,8 +31,7 @@ public class UI_GameWonScreen : MonoBehaviour, IPointerClickHandler
         // Health picks the quote: health h gives index 2h-1 or 2h-2, clamped; 4 health yields 6 or
         // 7.
         label.text = victoryText[Mathf.Clamp(GameManager.instance.Health * 2 - Random.Range(1, 3), 0, victoryText.Length-1)];
-        // Compared against unscaledTime below, so the click delay is not a fixed second.
-        minClickTime = Time.time + 1;
+        minClickTime = Time.unscaledTime + 1;
         screen.SetActive(true);
     }
 

@@ -256,6 +256,15 @@ public class Jobs
         Assert.Equal("DAY 2", GameManager.instance.dayLabel.text);
         Assert.Equal("POSITIVITY: 4", GameManager.instance.healthLabel.text);
         Assert.Equal(1, Time.timeScale);
+
+        // Scaled time now lags by the frozen second; the next panel still waits its own.
+        game = GameManager.instance;
+        for (int i = 0; i < 4; i++)
+        {
+            Host.Key("2");
+        }
+        Host.Run("click");
+        Assert.Same(game, GameManager.instance);
     }
 
     [Fact]
@@ -284,6 +293,10 @@ public class Jobs
         Host.Run("click");
         Assert.Equal("DAY 2", GameManager.instance.dayLabel.text);
         Assert.Equal(65, GameManager.instance.RoundDuration);
+        var next = GameManager.instance;
+        Host.Key("1");
+        Host.Run("click");
+        Assert.Same(next, GameManager.instance);
     }
 
     [Fact]
