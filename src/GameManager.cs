@@ -260,7 +260,7 @@ public class GameManager : MonoBehaviour
         neurons = new List<Neuron>();
         // The first three neurons are start, positive exit and negative exit; fixed spots keep
         // them apart.
-        Vector3[] fixedPositons = new Vector3[]
+        Vector3[] fixedPositions = new Vector3[]
         {
             new Vector3(0,            2),
             new Vector3(3.5f, -0.5f),
@@ -273,7 +273,7 @@ public class GameManager : MonoBehaviour
             Vector2 position = new Vector2(0, 1) + Vector2.Scale(Random.insideUnitCircle, new Vector2(4.3f, 3.3f));
             if(i < 3)
             {
-                position = fixedPositons[i];
+                position = fixedPositions[i];
             }
             
             // Retries until 1.3 units from every placed neuron; too many nodes for the area never
