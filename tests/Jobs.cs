@@ -48,7 +48,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J1_RoundStartsFromStoredDayWithNetwork()
+    public void RoundStartsFromStoredDayWithNetwork()
     {
         var game = Play(day: 3);
 
@@ -73,7 +73,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J2_InfoScreenFadesOnAKeyThenTheRoundStartsAndAReloadSkipsIt()
+    public void InfoScreenFadesOnAKeyThenTheRoundStartsAndAReloadSkipsIt()
     {
         var game = Play(info: true);
         var info = game.infoCanvas.gameObject;
@@ -100,7 +100,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J3_SignalsLeaveTheStartOnAShrinkingWaitAndSpeedTheLinkTheyArriveBy()
+    public void SignalsLeaveTheStartOnAShrinkingWaitAndSpeedTheLinkTheyArriveBy()
     {
         Play();
         var start = Neurons[0];
@@ -135,7 +135,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J4_DragSetsTheArrowOnTheLinkNearestInAngleButNotOnExitsOrShortClicks()
+    public void DragSetsTheArrowOnTheLinkNearestInAngleButNotOnExitsOrShortClicks()
     {
         Play();
         var neurons = Neurons;
@@ -153,7 +153,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J4_ArrowSteersUntilDirectionTimeThenBlinksAndTheNextSignalClearsIt()
+    public void ArrowSteersUntilDirectionTimeThenBlinksAndTheNextSignalClearsIt()
     {
         Play();
         var start = Neurons[0];
@@ -173,7 +173,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J5_ExitsTakeSignalsAndOnlyTheWrongTypeCostsAndTheBubbleComesAndGoes()
+    public void ExitsTakeSignalsAndOnlyTheWrongTypeCostsAndTheBubbleComesAndGoes()
     {
         var game = Play(info: true);
         var exit = Neurons[1];
@@ -202,7 +202,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J6_OppositeSignalsThatMeetBothVanishForOnePositivityAndSameTypesPass()
+    public void OppositeSignalsThatMeetBothVanishForOnePositivityAndSameTypesPass()
     {
         var game = Play(info: true);
         var link = Neurons.SelectMany(n => n.connections).First(c => !c.from.isExit && !c.to.isExit);
@@ -221,7 +221,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J7_PositivityLossShowsOnTheLabelTheCameraAndTheHand()
+    public void PositivityLossShowsOnTheLabelTheCameraAndTheHand()
     {
         var game = Play();
         var camera = game.mainCamera.transform;
@@ -237,7 +237,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J8_GameOverFreezesTimeAndAClickAfterItsDelayReloadsTheDay()
+    public void GameOverFreezesTimeAndAClickAfterItsDelayReloadsTheDay()
     {
         var game = Play(day: 2);
         for (int i = 0; i < 4; i++)
@@ -268,7 +268,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J9_TheTimerDrainsToAWinThatStoresTheNextDayAndQuotesByPositivity()
+    public void TheTimerDrainsToAWinThatStoresTheNextDayAndQuotesByPositivity()
     {
         var game = Play();
         var timer = Get<Image>(Object.FindObjectsOfType<UI_PlayTimeMeter>()[0], "timer");
@@ -300,7 +300,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J10_TheDayAWinStoresStartsTheNextLaunch()
+    public void TheDayAWinStoresStartsTheNextLaunch()
     {
         Play(day: 4).SendGameWonEvent();
 
@@ -310,7 +310,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J11_TestKeysMoveTheStoredDayWithinZeroToTenAndCostOrShowPanels()
+    public void TestKeysMoveTheStoredDayWithinZeroToTenAndCostOrShowPanels()
     {
         var game = Play(day: 10);
         Host.Key("0");
@@ -334,7 +334,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J12_ANeuronWobblesNearWhereItStartedRestingBetweenMovesWithItsLinks()
+    public void ANeuronWobblesNearWhereItStartedRestingBetweenMovesWithItsLinks()
     {
         Play(info: true);
         var neuron = Neurons[5];
@@ -357,7 +357,7 @@ public class Jobs
     }
 
     [Fact]
-    public void J13_ShuffleReordersAListInPlaceKeepingItsItems()
+    public void ShuffleReordersAListInPlaceKeepingItsItems()
     {
         var list = Enumerable.Range(0, 20).ToList();
         Random.InitState(1);
